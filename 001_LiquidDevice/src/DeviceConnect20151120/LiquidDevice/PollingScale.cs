@@ -46,7 +46,7 @@ namespace LiquidDevice
             {
                 isAbort = true;
 
-                mThread.Abort();
+                mThread.Join();
             }
         }
 

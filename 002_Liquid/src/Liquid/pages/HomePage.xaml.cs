@@ -142,7 +142,7 @@ namespace Liquid.Pages
                 if (AutoManager.IsRunning)
                 {
                     vAutoName.Text = string.Format("功能：{0}", ViewHelper.GetAutoName(AutoManager.Kind));
-                    if (AutoManager.Kind == LiquidCore.Auto.AutoKind.制料)
+                    if (AutoManager.Kind == LiquidCore.Auto.AutoKind.MakeFeed)
                     {
                         LiquidCore.Auto.MakeFeedAuto makeFeed = AutoManager.Auto as LiquidCore.Auto.MakeFeedAuto;
                         if (makeFeed != null)
@@ -170,7 +170,7 @@ namespace Liquid.Pages
                         vAutoEmpty.Visibility = Visibility.Collapsed;
                         vMakeFeedInfo.UpdateView();
                     }
-                    else if (AutoManager.Kind == LiquidCore.Auto.AutoKind.制发酵液)
+                    else if (AutoManager.Kind == LiquidCore.Auto.AutoKind.MakeFerment)
                     {
                         LiquidCore.Auto.MakeFermentAuto makeFerment = AutoManager.Auto as LiquidCore.Auto.MakeFermentAuto;
                         if (makeFerment != null)

@@ -4,6 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using LiquidDevice;
+using Zs = LiquidDevice.RelayBoard;
+using Xk2 = LiquidDevice.PollingScale;
+using V20 = LiquidDevice.V20Inverter;
+using Ww = LiquidDevice.WeightScale;
+using Com = LiquidDevice.SerialDevice;
 
 namespace LiquidCore
 {
@@ -137,7 +142,7 @@ namespace LiquidCore
             mIsRun = false;
             if (mThread != null)
             {
-                mThread.Abort();
+                mThread.Join();
             }
             StopAllDevice();
             clearDevice();

@@ -54,7 +54,7 @@ namespace LiquidCore
                         //判断是否可以上网
                         using (Ping p = new Ping())
                         {
-                            Accessible = p.Send("8.8.8.8", 1000).Status == IPStatus.Success;
+                            Accessible = p.Send(Environment.GetEnvironmentVariable("LIQUID_PING_HOST") ?? "8.8.8.8", 1000).Status == IPStatus.Success;
                         }
                     }
                     catch (Exception)

@@ -20,7 +20,7 @@ namespace SqlSugar
             var source = config.ConnectionString.Split(';')
                 .Select(s => s.Split('=', 2))
                 .First(p => p[0].Trim().Equals("Data Source", StringComparison.OrdinalIgnoreCase))[1].Trim();
-            mConnectionString = new SqliteConnectionStringBuilder { DataSource = source }.ToString();
+            mConnectionString = new SqliteConnectionStringBuilder { DataSource = source, Pooling = false }.ToString();
             CodeFirst = new CodeFirstProvider(this);
         }
 

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DeviceStandIn;
+using LiquidCore;
+using LiquidData;
+using Xunit;
+
+namespace Liquid.Tests
+{
+    /// <summary>
+    /// The tank that the tests play: while IN, WATER or FERMENT is open the weight rises by Rate every
+    /// 50 ms (counted per valve in Added); while TRANSPORT and PUMP are open it falls.
+    /// </summary>
+    public class Tank : IDisposable
+    {
+        public const double Rate = 1;
+        private readonly ModbusSlave mBoard;
+        private readonly ModbusSlave mScale;
+        private readonly Thread mThread;
+        private volatile bool mIsRun = true;
+        private double mWeight;
+
+        public Tank(ModbusSlave board, ModbusSlave scale)
+        {
+            mBoard = board;
+            mScale = scale;
+            mScale[7] = 1;
+            mThread = new Thread(() =>
+            {
+                while (mIsRun)
+                {
+                    lock (this)
+                    {
+                        foreach (var code in new[] { ValveData.CODE_IN, ValveData.CODE_WATER, ValveData.CODE_FERMENT })
+                        {
+                            if (!IsFrozen && IsOpen(code))
+                            {
+                                Added[code] = Added.GetValueOrDefault(code) + Rate;
+                                Weight += Rate;
+                            }
+                        }
+                        if (!IsFrozen && IsOpen(ValveData.CODE_TRANSPORT) && IsOpen(ValveData.CODE_PUMP))
+                        {
+                            Weight = Math.Max(0, Weight - Rate);
+                        }
+                    }
+                    Thread.Sleep(50);
+                }
+            });
+            mThread.Start();
+        }
+
+        /// <summary>nothing flows in or out while set</summary>
+        public bool IsFrozen { get; set; }
+
+        public Dictionary<string, double> Added { get; } = new Dictionary<string, double>();
+
+        public double Weight
+        {
+            get { return mWeight; }
+            set
+            {
+                mWeight = value;
+                mScale[3] = (ushort)Math.Round(value * 10);
+            }
+        }
+
+        private Dictionary<string, int> mValves;
+
+        public bool IsOpen(string code)
+        {
+            mValves = mValves ?? ValveData.GetValves();
+            return mBoard[mValves[code] - 1] == 1;
+        }
+
+        public void Dispose()
+        {
+            mIsRun = false;
+            mThread.Join();
+        }
+    }
+
+    /// <summary>
+    /// One core for the whole run, started as the program starts it, its three serial devices
+    /// pointed at the stand-ins; operation waits set short. Stopped at the end, when every relay
+    /// must be off and the inverter braked.
+    /// </summary>
+    public class CoreFixture : IDisposable
+    {
+        public ModbusSlave Board = new ModbusSlave(true);
+        public ModbusSlave Scale = new ModbusSlave();
+        public ModbusSlave Inverter = new ModbusSlave();
+        public Tank Tank;
+
+        public CoreFixture()
+        {
+            File.Delete(DataManager.Filename);
+            CoreManager.Init();
+            Tank = new Tank(Board, Scale);
+            CoreManager.Start();
+
+            var coms = ComData.GetList();
+            coms[0].Com = Board.PortName;
+            coms[1].Com = Scale.PortName;
+            coms[2].Com = Inverter.PortName;
+            coms.ForEach(ComData.ToEdit);
+            ConfigData.UpdateValue(ConfigData.INVERTER_ID, coms[2].Id);
+            var opts = OptData.GetAll();
+            opts.ForEach(t => t.WaitSecond = 0.2);
+            OptData.Update(opts);
+            DeviceManager.UpdateConfig();
+            DeviceManager.UpdateCom();
+            Assert.True(DeviceTests.Until(() => Connected(), 10000));
+        }
+
+        public static bool Connected()
+        {
+            try
+            {
+                return DeviceManager.GetCtrl().IsConnect && DeviceManager.GetInverter().IsConnect && !DeviceManager.GetScale().IsFault;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>relay registers 0-47 of the board</summary>
+        public IEnumerable<int> OpenRelays()
+        {
+            return Enumerable.Range(0, 48).Where(r => Board[r] == 1).Select(r => r + 1);
+        }
+
+        public void Dispose()
+        {
+            ManualManager.StartStir();
+            Board[20] = 1;
+            CoreManager.Stop();
+            Tank.Dispose();
+            var braked = Inverter.Writes.Last().Value[0] == 1148;
+            var open = OpenRelays().ToList();
+            Board.Dispose();
+            Scale.Dispose();
+            Inverter.Dispose();
+            if (open.Count > 0 || !braked)
+            {
+                throw new Exception("CoreManager.Stop left relays open or the inverter running");
+            }
+        }
+    }
+
+    [CollectionDefinition("core")]
+    public class CoreCollection : ICollectionFixture<CoreFixture>
+    {
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -38,7 +39,7 @@ namespace Liquid.Tests
                         {
                             if (!IsFrozen && IsOpen(code))
                             {
-                                Added[code] = Added.GetValueOrDefault(code) + Rate;
+                                Added.AddOrUpdate(code, Rate, (k, v) => v + Rate);
                                 Weight += Rate;
                             }
                         }
@@ -56,7 +57,7 @@ namespace Liquid.Tests
         /// <summary>nothing flows in or out while set</summary>
         public bool IsFrozen { get; set; }
 
-        public Dictionary<string, double> Added { get; } = new Dictionary<string, double>();
+        public ConcurrentDictionary<string, double> Added { get; } = new ConcurrentDictionary<string, double>();
 
         public double Weight
         {
@@ -126,6 +127,13 @@ namespace Liquid.Tests
             {
                 return false;
             }
+        }
+
+        /// <summary>sets the tank's weight and waits for the scale to read it</summary>
+        public void SetWeight(double weight)
+        {
+            Tank.Weight = weight;
+            Assert.True(DeviceTests.Until(() => DeviceManager.GetScale().Weight == weight));
         }
 
         /// <summary>relay registers 0-47 of the board</summary>

@@ -17,6 +17,7 @@ namespace Liquid.Tests
             mCore = core;
             NetManager.IsKey = true;
             mCore.Tank.IsFrozen = false;
+            Assert.True(Until(() => !OptManager.IsWork && !OptManager.IsWorking));
         }
 
         private static bool Until(Func<bool> condition, int milliseconds = 5000)
@@ -38,8 +39,7 @@ namespace Liquid.Tests
         [Fact]
         public void StartBuildsTheDevicesAndAComChangeRebuildsThem()
         {
-            mCore.Tank.Weight = 42.5;
-            Assert.True(Until(() => DeviceManager.GetScale().Weight == 42.5));
+            mCore.SetWeight(42.5);
             Assert.True(DeviceManager.HasInverter());
             Assert.IsType<LiquidDevice.PollingScale>(DeviceManager.GetScale());
             Assert.IsType<LiquidDevice.V20Inverter>(DeviceManager.GetInverter());
@@ -104,7 +104,7 @@ namespace Liquid.Tests
         [Fact]
         public void TransportStopsItselfAtTankLow()
         {
-            mCore.Tank.Weight = 40;
+            mCore.SetWeight(40);
             int since = mCore.Board.Writes.Count;
             Assert.Equal("", ManualManager.Start(OptData.GROUP_TRANSPORT));
             Assert.True(Until(() => !ManualManager.IsRunning, 10000));

@@ -69,7 +69,7 @@ namespace Liquid.Tests
                     Assert.True(Until(() => scale.Weight == 131.071));
                     Assert.Empty(errors);
                     device[2] = 2;
-                    Assert.True(Until(() => scale.Weight == 196.607));
+                    Assert.True(Until(() => scale.Weight == 196.607 && errors.Count > 0));
                     Assert.Equal(new[] { "跳称：131.07KG到196.61KG" }, errors);
                     Assert.False(scale.IsFault);
 

@@ -14,7 +14,8 @@ namespace LiquidCore.Auto
         private bool mStir;
         private bool mFermentStir;
 
-        // 加料目标重量，报警的重量和间隔
+        // 加料量和目标重量，报警的重量和间隔
+        private double mAdd;
         private double mTarget;
         private double mAlarmWeight;
         private double mAlarmRise;
@@ -150,11 +151,12 @@ namespace LiquidCore.Auto
         }
 
         /// <summary>
-        /// 进入加料步骤，目标为当前重量加上weight
+        /// 进入加料步骤，目标为设备首次启动时的重量加上weight
         /// </summary>
         protected void ToAdd(double weight)
         {
-            mTarget = Weight + weight;
+            mAdd = weight;
+            mTarget = double.NaN;
         }
 
         /// <summary>
@@ -171,6 +173,10 @@ namespace LiquidCore.Auto
                 mAlarmSecond = (int)GetConfig(alarmKey);
                 mAlarmRise = GetConfig(ConfigData.ALARM_WEIGHT);
                 mAlarmWeight = Weight;
+                if (double.IsNaN(mTarget))
+                {
+                    mTarget = mAlarmWeight + mAdd;
+                }
                 NextTime = DateTime.Now.AddSeconds(mAlarmSecond);
                 RunGroup(group);
                 LogData.Add(string.Format("自动{0}：{1}，目标{2:f1}KG", Name, step, mTarget));

@@ -86,10 +86,10 @@ namespace Liquid.Tests
             Assert.InRange(mCore.Tank.Weight, 0, 20);
             Assert.True(Until(() => !mCore.OpenRelays().Any()));
             Assert.Equal("WATER1 WATER0 BACKFLOW1 BACKFLOW0 FERMENT1 BACKFLOW1 FERMENT0 BACKFLOW0 BACKFLOW1 BACKFLOW0 BACKFLOW1 BACKFLOW0 TRANSPORT1 TRANSPORT0",
-                RelayWrites(since, ValveData.CODE_WATER, ValveData.CODE_BACKFLOW, ValveData.CODE_FERMENT, ValveData.CODE_TRANSPORT));
+                mCore.RelayWrites(since, ValveData.CODE_WATER, ValveData.CODE_BACKFLOW, ValveData.CODE_FERMENT, ValveData.CODE_TRANSPORT));
             Assert.Equal("FERMENT0_STIR1 FERMENT1_STIR1 FERMENT0_STIR0 FERMENT1_STIR0",
-                RelayWrites(since, ValveData.CODE_FERMENT0_STIR, ValveData.CODE_FERMENT1_STIR, ValveData.CODE_FERMENT2_STIR));
-            Assert.StartsWith("STIR1 STIR0", RelayWrites(since, ValveData.CODE_STIR));
+                mCore.RelayWrites(since, ValveData.CODE_FERMENT0_STIR, ValveData.CODE_FERMENT1_STIR, ValveData.CODE_FERMENT2_STIR));
+            Assert.StartsWith("STIR1 STIR0", mCore.RelayWrites(since, ValveData.CODE_STIR));
         }
 
         [Fact]
@@ -109,8 +109,8 @@ namespace Liquid.Tests
             AssertAdded(ValveData.CODE_IN, 20);
             Assert.InRange(mCore.Tank.Weight, 100, 115);
             Assert.True(Until(() => !mCore.OpenRelays().Any()));
-            Assert.Equal("STIR1 STIR0 STIR1 STIR0", RelayWrites(since, ValveData.CODE_STIR, ValveData.CODE_FERMENT0_STIR));
-            Assert.Equal("", RelayWrites(since, ValveData.CODE_TRANSPORT));
+            Assert.Equal("STIR1 STIR0 STIR1 STIR0", mCore.RelayWrites(since, ValveData.CODE_STIR, ValveData.CODE_FERMENT0_STIR));
+            Assert.Equal("", mCore.RelayWrites(since, ValveData.CODE_TRANSPORT));
         }
 
         [Fact]
@@ -195,16 +195,6 @@ namespace Liquid.Tests
                 TimingData.ToDelete(suspended);
                 TimingData.ToDelete(running);
                 Assert.True(Until(() => !AutoManager.IsRunning && !mCore.OpenRelays().Any()));
-            }
-        }
-
-        private string RelayWrites(int since, params string[] codes)
-        {
-            var nums = codes.Select(c => ValveData.GetNum(c) - 1).ToList();
-            lock (mCore.Board.Writes)
-            {
-                return string.Join(" ", mCore.Board.Writes.Skip(since).Where(w => nums.Contains(w.Key))
-                    .Select(w => codes[nums.IndexOf(w.Key)] + w.Value[0]));
             }
         }
     }

@@ -136,6 +136,17 @@ namespace Liquid.Tests
             Assert.True(DeviceTests.Until(() => DeviceManager.GetScale().Weight == weight));
         }
 
+        /// <summary>the board's writes of these valves since a count of writes: code and 1 open, 0 closed</summary>
+        public string RelayWrites(int since, params string[] codes)
+        {
+            var nums = codes.Select(c => ValveData.GetNum(c) - 1).ToList();
+            lock (Board.Writes)
+            {
+                return string.Join(" ", Board.Writes.Skip(since).Where(w => nums.Contains(w.Key))
+                    .Select(w => codes[nums.IndexOf(w.Key)] + w.Value[0]));
+            }
+        }
+
         /// <summary>relay registers 0-47 of the board</summary>
         public IEnumerable<int> OpenRelays()
         {

@@ -25,17 +25,6 @@ namespace Liquid.Tests
             return DeviceTests.Until(condition, milliseconds);
         }
 
-        /// <summary>the board's writes of one relay, 1 open and 0 closed</summary>
-        private string RelayWrites(int since, params string[] codes)
-        {
-            var nums = codes.Select(c => ValveData.GetNum(c) - 1).ToList();
-            lock (mCore.Board.Writes)
-            {
-                return string.Join(" ", mCore.Board.Writes.Skip(since).Where(w => nums.Contains(w.Key))
-                    .Select(w => codes[nums.IndexOf(w.Key)] + w.Value[0]));
-            }
-        }
-
         [Fact]
         public void StartBuildsTheDevicesAndAComChangeRebuildsThem()
         {
@@ -111,7 +100,7 @@ namespace Liquid.Tests
             Assert.True(Until(() => OptManager.CanOpt(OptData.GROUP_WATER)));
             Assert.InRange(mCore.Tank.Weight, 0, 20);
             Assert.Equal("OUT1 TRANSPORT1 PUMP1 PUMP0 OUT0 TRANSPORT0",
-                RelayWrites(since, ValveData.CODE_OUT, ValveData.CODE_TRANSPORT, ValveData.CODE_PUMP));
+                mCore.RelayWrites(since, ValveData.CODE_OUT, ValveData.CODE_TRANSPORT, ValveData.CODE_PUMP));
         }
 
         [Fact]

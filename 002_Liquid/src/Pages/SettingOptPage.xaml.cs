@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using LiquidData;
 using LiquidData.Models;
-using LiquidDevice.LiverPlatform.LiquidControl;
-using TtUI.Dialogs;
 
 
 namespace Liquid.Pages

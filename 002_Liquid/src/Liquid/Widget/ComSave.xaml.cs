@@ -22,6 +22,7 @@ namespace Liquid.Widget
             InitializeComponent();
             vKind.Items.Add("控制");
             vKind.Items.Add("称重");
+            vKind.Items.Add("变频器");
             freshCom();
         }
 

@@ -1,0 +1,60 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using LiquidCore;
+using LiquidCore.Auto;
+using LiquidData;
+using Newtonsoft.Json;
+
+namespace Liquid.Widget
+{
+    /// <summary>
+    /// 制作发酵液
+    /// </summary>
+    public partial class MakeFerment : Window
+    {
+        public MakeFerment()
+        {
+            InitializeComponent();
+        }
+
+        private void vClose_Click(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+            Close();
+        }
+
+        private void vTop_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            DragMove();
+        }
+
+        private void vStart_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                MakeFermentAutoData data = vAutoFerment.GetData();
+                vAutoFerment.SaveHistory();
+                string s = AutoManager.StartAuto(AutoKind.MakeFerment, data);
+                LogData.Add("开始制作发酵液", JsonConvert.SerializeObject(data));
+                if (!string.IsNullOrEmpty(s))
+                {
+                    LogData.Add(s, "");
+                    TtUI.Toast.Show(s);
+                }
+                else
+                {
+                    Close();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            vAutoFerment.SetDataDefault();
+        }
+    }
+}

@@ -98,6 +98,7 @@ namespace Liquid.Tests
 
         public CoreFixture()
         {
+            Environment.SetEnvironmentVariable("LIQUID_PING_HOST", "127.0.0.1");
             File.Delete(DataManager.Filename);
             CoreManager.Init();
             Tank = new Tank(Board, Scale);

@@ -10,6 +10,8 @@ using LiquidData;
 using LiquidData.Models;
 using Xunit;
 
+using static Liquid.Tests.DeviceTests;
+
 namespace Liquid.Tests
 {
     [Collection("core")]
@@ -20,15 +22,8 @@ namespace Liquid.Tests
         public AutoTests(CoreFixture core)
         {
             mCore = core;
-            NetManager.IsKey = true;
-            mCore.Tank.IsFrozen = false;
-            Assert.True(Until(() => !OptManager.IsWork && !OptManager.IsWorking));
+            mCore.Ready();
             mCore.Tank.Added.Clear();
-        }
-
-        private static bool Until(Func<bool> condition, int milliseconds = 5000)
-        {
-            return DeviceTests.Until(condition, milliseconds);
         }
 
         private T Started<T>(object data, AutoKind kind, int mode = 0) where T : class, IAuto

@@ -130,6 +130,14 @@ namespace Liquid.Tests
             }
         }
 
+        /// <summary>before each test: past the licence, the tank flowing, no operation running</summary>
+        public void Ready()
+        {
+            NetManager.IsKey = true;
+            Tank.IsFrozen = false;
+            Assert.True(DeviceTests.Until(() => !OptManager.IsWork && !OptManager.IsWorking));
+        }
+
         /// <summary>sets the tank's weight and waits for the scale to read it</summary>
         public void SetWeight(double weight)
         {

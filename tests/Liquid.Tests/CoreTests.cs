@@ -5,6 +5,8 @@ using LiquidCore;
 using LiquidData;
 using Xunit;
 
+using static Liquid.Tests.DeviceTests;
+
 namespace Liquid.Tests
 {
     [Collection("core")]
@@ -15,14 +17,7 @@ namespace Liquid.Tests
         public CoreTests(CoreFixture core)
         {
             mCore = core;
-            NetManager.IsKey = true;
-            mCore.Tank.IsFrozen = false;
-            Assert.True(Until(() => !OptManager.IsWork && !OptManager.IsWorking));
-        }
-
-        private static bool Until(Func<bool> condition, int milliseconds = 5000)
-        {
-            return DeviceTests.Until(condition, milliseconds);
+            mCore.Ready();
         }
 
         [Fact]

@@ -146,13 +146,15 @@ namespace Liquid.Tests
                 Assert.InRange((auto.NextTime - DateTime.Now).TotalSeconds, 50, 60);
                 AssertAdded(ValveData.CODE_WATER, 40);
                 Assert.InRange(mCore.Tank.Added.GetValueOrDefault(ValveData.CODE_IN), 0, 19);
+                Assert.Equal("", AutoManager.Suspend());
+                Assert.True(Until(() => AutoManager.IsSuspend && !auto.IsStart));
             }
             finally
             {
                 ConfigData.UpdateValue(ConfigData.ALARM_WATER, 20);
                 Assert.Equal("", AutoManager.End());
             }
-            Assert.True(Until(() => !AutoManager.IsRunning && auto.IsEnd));
+            Assert.True(Until(() => !AutoManager.IsRunning && auto.IsEnd && !AutoManager.IsSuspend));
             Assert.True(Until(() => !mCore.OpenRelays().Any()));
             Assert.Equal(0, DeviceManager.GetInverter().Speed);
         }

@@ -108,6 +108,7 @@ namespace LiquidCore
                             Auto = null;
                             Kind = AutoKind.None;
                             IsRunning = false;
+                            IsSuspend = false;
                         }
                         mToEnd = false;
                         mIsDoing = false;

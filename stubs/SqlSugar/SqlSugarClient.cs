@@ -130,6 +130,25 @@ namespace SqlSugar
                     var columns = info.Columns.Select(c => EntityInfo.Quote(c.Property.Name) + " " + c.Definition());
                     mDb.Execute(connection, null, "CREATE TABLE IF NOT EXISTS " + EntityInfo.Quote(info.Table) + " (" + string.Join(", ", columns) + ")",
                         new KeyValuePair<string, object>[0]);
+
+                    // a table left by an earlier version gets the columns that it lacks
+                    var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandText = "PRAGMA table_info(" + EntityInfo.Quote(info.Table) + ")";
+                        using (var reader = command.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                existing.Add(reader.GetString(1));
+                            }
+                        }
+                    }
+                    foreach (var column in info.Columns.Where(c => !existing.Contains(c.Property.Name)))
+                    {
+                        mDb.Execute(connection, null, "ALTER TABLE " + EntityInfo.Quote(info.Table) + " ADD COLUMN " + EntityInfo.Quote(column.Property.Name) + " " + column.Definition(),
+                            new KeyValuePair<string, object>[0]);
+                    }
                 }
             }
         }

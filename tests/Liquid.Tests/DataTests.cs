@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using LiquidData;
 using LiquidData.Models;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,8 +53,16 @@ namespace Liquid.Tests
                 db.Deleteable<OptModel>().Where(t => t.Group == OptData.GROUP_CHARGE_BACKFLOW).ExecuteCommand();
                 db.Insertable(new OptModel() { Group = "CHARGE", OptCode = "IN" }).ExecuteCommand();
                 ConfigData.UpdateValue(ConfigData.DB_VERSION, 1);
+                // an earlier version's tables, without the columns added since
+                using (var connection = new SqliteConnection("Data Source=" + DataManager.Filename + ";Pooling=False"))
+                {
+                    connection.Open();
+                    var command = connection.CreateCommand();
+                    command.CommandText = "ALTER TABLE timing DROP COLUMN AutoMode; ALTER TABLE opt DROP COLUMN WaitSecond";
+                    command.ExecuteNonQuery();
+                }
 
-                DataManager.Upgrade();
+                DataManager.InitDatabase();
                 var config = ConfigData.GetAll();
                 var opts = OptData.GetAll().Count;
                 DataManager.Upgrade();
@@ -62,7 +71,10 @@ namespace Liquid.Tests
                 Assert.All(laterKeys, k => Assert.True(config.ContainsKey(k)));
                 Assert.Equal("30", config[ConfigData.STIR_SPEED]);
                 Assert.Single(ComData.GetList(ComData.KIND_INVERTER));
-                Assert.Equal(8, OptData.GetAll().Count(t => t.Group == OptData.GROUP_CHARGE_BACKFLOW));
+                Assert.Equal(new[] { 0.0, 10, 5, 0, 0, 0, 0, 10 }, OptData.GetAll().Where(t => t.Group == OptData.GROUP_CHARGE_BACKFLOW).Select(t => t.WaitSecond));
+                int timing = TimingData.ToAdd(new TimingModel() { StartTime = 60, AutoMode = 1, Auto = "{}" });
+                Assert.Equal(1, TimingData.GetList().Single(t => t.Id == timing).AutoMode);
+                TimingData.ToDelete(timing);
                 Assert.DoesNotContain(OptData.GetAll(), t => t.Group == "CHARGE");
                 Assert.Equal(config, ConfigData.GetAll());
                 Assert.Equal(opts, OptData.GetAll().Count);

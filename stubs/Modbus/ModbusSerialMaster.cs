@@ -1,6 +1,6 @@
 // Stand-in for NModbus4 (not served by the registry): a Modbus RTU master writing frames with
-// CRC-16 to the SerialPort it is given and reading the replies; a timeout, a bad CRC or an
-// exception reply is thrown to the caller.
+// CRC-16 to the SerialPort it is given and reading the replies; a timeout or a bad reply is sent
+// again Transport.Retries times, then thrown to the caller, as is an exception reply.
 using System;
 using System.IO;
 using System.IO.Ports;
@@ -13,6 +13,9 @@ namespace Modbus.IO
     {
         /// <summary>milliseconds to wait for a reply</summary>
         public int ReadTimeout { get; set; } = 1000;
+
+        /// <summary>times a request is sent again after a timeout or a reply that fails its check</summary>
+        public int Retries { get; set; } = 3;
     }
 }
 
@@ -102,7 +105,7 @@ namespace Modbus.Device
             return (byte)value;
         }
 
-        /// <summary>sends one request and returns the whole checked reply</summary>
+        /// <summary>sends one request, again after a timeout or a bad reply, and returns the whole checked reply</summary>
         private byte[] request(byte slave, byte function, byte[] body)
         {
             var frame = new byte[body.Length + 4];
@@ -113,6 +116,30 @@ namespace Modbus.Device
             frame[frame.Length - 2] = lo(crc);
             frame[frame.Length - 1] = hi(crc);
 
+            byte[] reply;
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    reply = transfer(frame);
+                    break;
+                }
+                catch (Exception e) when ((e is TimeoutException || e is IOException) && attempt < Transport.Retries)
+                {
+                }
+            }
+            if ((reply[1] & 0x80) != 0)
+            {
+                throw new IOException("Modbus exception reply, code " + reply[2]);
+            }
+            return reply;
+        }
+
+        /// <summary>sends the frame once and returns the whole reply, its CRC and request checked</summary>
+        private byte[] transfer(byte[] frame)
+        {
+            byte slave = frame[0];
+            byte function = frame[1];
             mPort.ReadTimeout = Transport.ReadTimeout;
             mPort.DiscardInBuffer();
             mPort.Write(frame, 0, frame.Length);
@@ -133,7 +160,7 @@ namespace Modbus.Device
                 length = 8;
             }
             read(reply, 3, length - 3);
-            crc = ModbusUtility.CalculateCrc(reply, length - 2);
+            var crc = ModbusUtility.CalculateCrc(reply, length - 2);
             if (reply[length - 2] != lo(crc) || reply[length - 1] != hi(crc))
             {
                 throw new IOException("Modbus reply with a bad CRC");
@@ -141,10 +168,6 @@ namespace Modbus.Device
             if (reply[0] != slave || (reply[1] & 0x7F) != function)
             {
                 throw new IOException("Modbus reply to another request");
-            }
-            if ((reply[1] & 0x80) != 0)
-            {
-                throw new IOException("Modbus exception reply, code " + reply[2]);
             }
             return reply;
         }

@@ -113,6 +113,22 @@ namespace Liquid.Tests
         }
 
         [Fact]
+        public void BoardThatMissesARequestIsAskedAgain()
+        {
+            using (var device = new ModbusSlave(true) { IsSilent = true })
+            {
+                var board = new RelayBoard();
+                board.SetPortName(device.PortName);
+                board.Connect();
+                System.Threading.Tasks.Task.Delay(300).ContinueWith(t => device.IsSilent = false);
+                Assert.True(board.OpenNum(1));
+                Assert.Equal(1, device[0]);
+                Assert.False(board.IsFault);
+                board.DisConnect();
+            }
+        }
+
+        [Fact]
         public void DeviceThatDoesNotAnswerIsAFault()
         {
             using (var device = new ModbusSlave(true) { IsSilent = true })

@@ -86,8 +86,8 @@ namespace Liquid.Tests
 
     /// <summary>
     /// One core for the whole run, started as the program starts it, its three serial devices
-    /// pointed at the stand-ins; operation waits set short. Stopped at the end, when every relay
-    /// must be off and the inverter braked.
+    /// pointed at the stand-ins; operation waits set short. Stopped at the end with a process suspended,
+    /// when every relay must be off and the inverter braked.
     /// </summary>
     public class CoreFixture : IDisposable
     {
@@ -164,6 +164,10 @@ namespace Liquid.Tests
 
         public void Dispose()
         {
+            NetManager.IsKey = true;
+            AutoManager.StartAuto(LiquidCore.Auto.AutoKind.MakeFerment, new LiquidCore.Auto.MakeFermentAutoData { FeedWeight = 20, TotalWeight = 60 });
+            AutoManager.Suspend();
+            Assert.True(DeviceTests.Until(() => AutoManager.IsSuspend));
             ManualManager.StartStir();
             Board[20] = 1;
             CoreManager.Stop();

@@ -27,6 +27,8 @@ namespace LiquidCore
         {
             if (!mIsRun)
             {
+                mThread?.Join();
+                mToStop = false;
                 mIsRun = true;
                 mThread = new Thread(task);
                 mThread.Start();
@@ -117,6 +119,7 @@ namespace LiquidCore
                     if (IsSuspend)
                     {
                         gap();
+                        mIsRun = !mToStop;
                         continue;
                     }
                     //工作

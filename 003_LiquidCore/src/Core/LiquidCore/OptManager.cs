@@ -19,6 +19,7 @@ namespace LiquidCore
         private static bool mUpdateOpt;
         private static DateTime mOptTime;
         private static Dictionary<string, int> mValves;
+        private static object mLock = new object();
         public static string Group { get; private set; }
         public static bool IsWork { get; private set; }
         public static bool IsWorking { get; private set; }
@@ -26,6 +27,8 @@ namespace LiquidCore
         {
             if (!mIsRun)
             {
+                mThread?.Join();
+                mToStop = false;
                 mIsRun = true;
                 mThread = new Thread(task);
                 mThread.Start();
@@ -37,50 +40,53 @@ namespace LiquidCore
             {
                 try
                 {
-                    //更新操作数据
-                    if (mUpdateOpt)
+                    lock (mLock)
                     {
-                        mOpt = OptData.GetList(Group, IsWork ? 0 : 1);
-                        mOptIndex = 0;
-                        mUpdateOpt = false;
-                        mValves = ValveData.GetValves();
-                    }
-                    //判断是否工作中
-                    if (IsWorking)
-                    {
-                        //是否时间执行操作
-                        if (mOptIndex == 0 || (DateTime.Now - mOptTime).TotalSeconds >= mOpt[mOptIndex - 1].WaitSecond)
+                        //更新操作数据
+                        if (mUpdateOpt)
                         {
-                            //判断操作是否完成
-                            if (mOptIndex >= mOpt.Count)
+                            mOpt = OptData.GetList(Group, IsWork ? 0 : 1);
+                            mOptIndex = 0;
+                            mUpdateOpt = false;
+                            mValves = ValveData.GetValves();
+                        }
+                        //判断是否工作中
+                        if (IsWorking)
+                        {
+                            //是否时间执行操作
+                            if (mOptIndex == 0 || (DateTime.Now - mOptTime).TotalSeconds >= mOpt[mOptIndex - 1].WaitSecond)
                             {
-                                //结束操作
-                                if (!IsWork)
+                                //判断操作是否完成
+                                if (mOptIndex >= mOpt.Count)
                                 {
-                                    Group = string.Empty;
-                                }
-                                IsWorking = false;
-                            }
-                            else
-                            {
-                                //执行操作
-                                var opt = mOpt[mOptIndex];
-                                if (mValves.Keys.Contains(opt.OptCode))
-                                {
-                                    if (mValves[opt.OptCode] > 0)
+                                    //结束操作
+                                    if (!IsWork)
                                     {
-                                        if (IsWork)
+                                        Group = string.Empty;
+                                    }
+                                    IsWorking = false;
+                                }
+                                else
+                                {
+                                    //执行操作
+                                    var opt = mOpt[mOptIndex];
+                                    if (mValves.Keys.Contains(opt.OptCode))
+                                    {
+                                        if (mValves[opt.OptCode] > 0)
                                         {
-                                            DeviceManager.GetCtrl().OpenNum(mValves[opt.OptCode]);
-                                        }
-                                        else
-                                        {
-                                            DeviceManager.GetCtrl().CloseNum(mValves[opt.OptCode]);
+                                            if (IsWork)
+                                            {
+                                                DeviceManager.GetCtrl().OpenNum(mValves[opt.OptCode]);
+                                            }
+                                            else
+                                            {
+                                                DeviceManager.GetCtrl().CloseNum(mValves[opt.OptCode]);
+                                            }
                                         }
                                     }
+                                    mOptTime = DateTime.Now;
+                                    mOptIndex++;
                                 }
-                                mOptTime = DateTime.Now;
-                                mOptIndex++;
                             }
                         }
                     }
@@ -124,25 +130,31 @@ namespace LiquidCore
         }
         public static void RunOpt(string group)
         {
-            if (!CanOpt(group))
+            lock (mLock)
             {
-                return;
+                if (!CanOpt(group))
+                {
+                    return;
+                }
+                IsWork = true;
+                IsWorking = true;
+                Group = group;
+                mUpdateOpt = true;
             }
-            IsWork = true;
-            IsWorking = true;
-            Group = group;
-            mUpdateOpt = true;
         }
         public static void StopOpt(string group)
         {
-            if (!CanOpt(group))
+            lock (mLock)
             {
-                return;
+                if (!CanOpt(group))
+                {
+                    return;
+                }
+                IsWork = false;
+                IsWorking = true;
+                Group = group;
+                mUpdateOpt = true;
             }
-            IsWork = false;
-            IsWorking = true;
-            Group = group;
-            mUpdateOpt = true;
         }
         public static string GetOptName(string group)
         {

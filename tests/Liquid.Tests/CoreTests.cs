@@ -145,6 +145,17 @@ namespace Liquid.Tests
             TaskManager.StopFermentAuto(1);
             Assert.True(Until(() => !fa.IsAuto && !ManualManager.IsFermentStir1));
             Assert.Empty(mCore.OpenRelays());
+
+            // stopped just as a gap ends: it stays stopped
+            TaskManager.StartFermentAuto(1, 2, 3);
+            Assert.True(Until(() => fa.IsAuto));
+            fa.NextTime = DateTime.Now;
+            Assert.True(Until(() => fa.IsGap));
+            fa.NextTime = DateTime.Now;
+            TaskManager.StopFermentAuto(1);
+            Assert.True(Until(() => !fa.ToStop));
+            Thread.Sleep(1200);
+            Assert.False(fa.IsAuto || fa.ToStart || ManualManager.IsFermentStir1);
         }
     }
 }

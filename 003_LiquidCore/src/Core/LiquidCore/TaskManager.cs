@@ -38,6 +38,8 @@ namespace LiquidCore
         {
             if (!mIsRun)
             {
+                mThread?.Join();
+                mToStop = false;
                 mIsRun = true;
                 mThread = new Thread(task);
                 mThread.Start();
@@ -148,6 +150,7 @@ namespace LiquidCore
                             }
                             fa.IsAuto = false;
                             fa.IsGap = false;
+                            fa.ToStart = false;
                             fa.ToStop = false;
                         }
                     }

@@ -166,6 +166,13 @@ namespace Liquid.Tests
             {
                 System.Threading.Thread.Sleep(4000);
             }
+            // the scheduler runs again when started after a stop
+            TimingManager.Stop();
+            Assert.True(Until(() => !TimingManager.IsRun()));
+            TimingManager.Start();
+            System.Threading.Thread.Sleep(300);
+            Assert.True(TimingManager.IsRun());
+
             int now = DateTime.Now.Hour * 60 + DateTime.Now.Minute;
             var mode1 = new MakeFeedAutoData { FeedWeight = 20, Scale = 3, FermentWeight = 20, MixMinute = 1 };
             var mode2 = new MakeFeedAuto2Data { Num = 10, FeedJin = 2, FermentJin = 1, WaterJin = 4, MixMinute = 1 };
@@ -177,6 +184,8 @@ namespace Liquid.Tests
             Assert.False(AutoManager.IsRunning);
 
             TimingManager.Recover();
+            // a plan whose data does not read is passed over and logged; the next one runs
+            int broken = TimingData.ToAdd(new TimingModel { StartTime = now + 2, AutoMode = 0 });
             int running = TimingData.ToAdd(new TimingModel { StartTime = now + 2, AutoMode = 1, Auto = mode2.GetData() });
             TimingManager.Update();
             try
@@ -184,12 +193,14 @@ namespace Liquid.Tests
                 Assert.True(Until(() => AutoManager.Auto != null, 65000));
                 var auto = AutoManager.Auto as MakeFeedAuto;
                 Assert.Equal((AutoKind.MakeFeed, 1, 10, 4.0), (AutoManager.Kind, auto.Mode, auto.Data2.Num, auto.Data2.WaterJin));
+                Assert.Contains(LogData.GetPage(1, 50), t => t.Text == "定时制作液态料失败");
             }
             finally
             {
                 TimingManager.Suspend();
                 AutoManager.End();
                 TimingData.ToDelete(suspended);
+                TimingData.ToDelete(broken);
                 TimingData.ToDelete(running);
                 Assert.True(Until(() => !AutoManager.IsRunning && !mCore.OpenRelays().Any()));
             }

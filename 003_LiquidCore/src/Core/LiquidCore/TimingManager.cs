@@ -24,6 +24,8 @@ namespace LiquidCore
         {
             if (!mIsRun)
             {
+                mThread?.Join();
+                mToStop = false;
                 IsSuspend = true;
                 mIsRun = true;
                 mThread = new Thread(task);
@@ -51,7 +53,8 @@ namespace LiquidCore
                     var now = DateTime.Now.Hour * 60 + DateTime.Now.Minute;
                     if (mUpdate)
                     {
-                        mList = TimingData.GetByTime(now);
+                        //0点换天时，包括0点的定时
+                        mList = TimingData.GetByTime(now == 0 ? -1 : now);
                         mUpdate = false;
                     }
 
@@ -59,20 +62,27 @@ namespace LiquidCore
                     {
                         if (mList[0].StartTime <= now)
                         {
-                            if (NetManager.IsKey && !IsSuspend && !AutoManager.IsRunning && !ManualManager.IsRunning && mList[0].AutoType == 0)
+                            try
                             {
-                                if (mList[0].AutoMode == 1)
+                                if (NetManager.IsKey && !IsSuspend && !AutoManager.IsRunning && !ManualManager.IsRunning && mList[0].AutoType == 0)
                                 {
-                                    MakeFeedAuto2Data data = MakeFeedAuto2Data.GetObject(mList[0].Auto);
-                                    AutoManager.StartAuto(AutoKind.MakeFeed, data, mList[0].AutoMode);
-                                    LogData.Add("定时开始制作液态料", JsonConvert.SerializeObject(data));
+                                    if (mList[0].AutoMode == 1)
+                                    {
+                                        MakeFeedAuto2Data data = MakeFeedAuto2Data.GetObject(mList[0].Auto);
+                                        AutoManager.StartAuto(AutoKind.MakeFeed, data, mList[0].AutoMode);
+                                        LogData.Add("定时开始制作液态料", JsonConvert.SerializeObject(data));
+                                    }
+                                    else
+                                    {
+                                        MakeFeedAutoData data = MakeFeedAutoData.GetObject(mList[0].Auto);
+                                        AutoManager.StartAuto(AutoKind.MakeFeed, data);
+                                        LogData.Add("定时开始制作液态料", JsonConvert.SerializeObject(data));
+                                    }
                                 }
-                                else
-                                {
-                                    MakeFeedAutoData data = MakeFeedAutoData.GetObject(mList[0].Auto);
-                                    AutoManager.StartAuto(AutoKind.MakeFeed, data);
-                                    LogData.Add("定时开始制作液态料", JsonConvert.SerializeObject(data));
-                                }
+                            }
+                            catch (Exception e)
+                            {
+                                LogData.Add("定时制作液态料失败", e.Message);
                             }
                             mList.RemoveAt(0);
                         }

@@ -31,6 +31,7 @@ namespace LiquidDevice
         public PollingScale()
         {
             mThread = new Thread(task);
+            mThread.IsBackground = true;
             mThread.Start();
         }
 

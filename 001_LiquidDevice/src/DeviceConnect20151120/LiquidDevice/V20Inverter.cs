@@ -186,7 +186,7 @@ namespace LiquidDevice
                 }
                 else if (ImitateMode == true)
                 {
-                    IsError = true;
+                    IsError = false;
                 }
 
                 return isResult;

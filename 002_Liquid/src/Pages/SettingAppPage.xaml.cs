@@ -147,10 +147,10 @@ namespace Liquid.Pages
         private void loadWifi()
         {
             WlanClient wlan = new WlanClient();
-            mWlanIface = wlan.Interfaces[0];
+            mWlanIface = wlan.Interfaces.Length > 0 ? wlan.Interfaces[0] : null;
 
             mNetWorkList.Clear();
-            WlanAvailableNetwork[] networks = mWlanIface.GetAvailableNetworkList(default(WlanGetAvailableNetworkFlags));
+            WlanAvailableNetwork[] networks = mWlanIface != null ? mWlanIface.GetAvailableNetworkList(default(WlanGetAvailableNetworkFlags)) : new WlanAvailableNetwork[0];
 
             List<string> nets = new List<string>();
             foreach (WlanAvailableNetwork network in networks)

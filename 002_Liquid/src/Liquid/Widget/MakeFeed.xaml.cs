@@ -47,8 +47,9 @@ namespace Liquid.Widget
                     Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                TtUI.Toast.Show(ex.Message);
             }
         }
 

@@ -240,8 +240,9 @@ namespace Liquid.Widget
 				
 				loadData();
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Toast.Show(ex.Message);
 			}
 		}
 

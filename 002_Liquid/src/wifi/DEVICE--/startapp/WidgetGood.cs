@@ -57,8 +57,9 @@ namespace Liquid.Widget
 					this.Close();
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				TtUI.Toast.Show(ex.Message);
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace Liquid.Pages
                 else if (control == vAlarmCharge)
                 {
                     ConfigData.UpdateValue("ALARM_CHARGE", w);
-                    LogData.Add("更新加发酵水报警时间", w.ToString());
+                    LogData.Add("更新加料报警时间", w.ToString());
                 }
                 else if (control == vTransportStirWeight)
                 {

@@ -4,11 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using LiquidDevice;
-using Zs = LiquidDevice.RelayBoard;
-using Xk2 = LiquidDevice.PollingScale;
-using V20 = LiquidDevice.V20Inverter;
-using Ww = LiquidDevice.WeightScale;
-using Com = LiquidDevice.SerialDevice;
 
 namespace LiquidCore
 {
@@ -22,7 +17,7 @@ namespace LiquidCore
         private static int mCtrlId;
         private static int mInverterId;
         private static Dictionary<int, ComModel> mComs = new Dictionary<int, ComModel>();
-        private static Dictionary<int, Com> mDevices = new Dictionary<int, Com>();
+        private static Dictionary<int, SerialDevice> mDevices = new Dictionary<int, SerialDevice>();
         private static bool mUpdateCom = true;
         private static void task()
         {
@@ -38,17 +33,17 @@ namespace LiquidCore
                         foreach (var m in ComData.GetList())
                         {
                             mComs.Add(m.Id, m);
-                            if (m.Kind == 0)
+                            if (m.Kind == ComData.KIND_CTRL)
                             {
-                                mDevices.Add(m.Id, new Zs());
+                                mDevices.Add(m.Id, new RelayBoard());
                             }
-                            else if (m.Kind == 1)
+                            else if (m.Kind == ComData.KIND_WEIGHT)
                             {
-                                mDevices.Add(m.Id, new Xk2());
+                                mDevices.Add(m.Id, new PollingScale());
                             }
-                            else if (m.Kind == 2)
+                            else if (m.Kind == ComData.KIND_INVERTER)
                             {
-                                mDevices.Add(m.Id, new V20());
+                                mDevices.Add(m.Id, new V20Inverter());
                             }
                             mDevices[m.Id].SetPortName(m.Com);
                             mDevices[m.Id].Connect();
@@ -60,7 +55,7 @@ namespace LiquidCore
                         m.Value.Connect();
                         if (m.Key == mInverterId)
                         {
-                            if (m.Value as Inverter is Inverter m1)
+                            if (m.Value is Inverter m1)
                             {
                                 m1.GetError();
                             }
@@ -90,27 +85,27 @@ namespace LiquidCore
             foreach (var m in mDevices)
             {
                 m.Value.DisConnect();
-                if (mComs[m.Key].Kind == 1)
+                if (mComs[m.Key].Kind == ComData.KIND_WEIGHT)
                 {
-                    (m.Value as Ww).Abort();
+                    (m.Value as WeightScale).Abort();
                 }
             }
         }
-        public static Zs GetZs(int id)
+        public static RelayBoard GetRelayBoard(int id)
         {
-            return mDevices[id] as Zs;
+            return mDevices[id] as RelayBoard;
         }
-        public static Ww GetWw(int id)
+        public static WeightScale GetWeightScale(int id)
         {
-            return mDevices[id] as Ww;
+            return mDevices[id] as WeightScale;
         }
-        public static Zs GetCtrl()
+        public static RelayBoard GetCtrl()
         {
-            return mDevices[mCtrlId] as Zs;
+            return mDevices[mCtrlId] as RelayBoard;
         }
-        public static Ww GetScale()
+        public static WeightScale GetScale()
         {
-            return mDevices[mScaleId] as Ww;
+            return mDevices[mScaleId] as WeightScale;
         }
         public static Inverter GetInverter()
         {
@@ -120,7 +115,7 @@ namespace LiquidCore
         {
             return mInverterId > 0;
         }
-        public static Com GetCom(int id)
+        public static SerialDevice GetCom(int id)
         {
             return mDevices[id];
         }
@@ -162,11 +157,11 @@ namespace LiquidCore
         {
             foreach (var m in mComs)
             {
-                if (m.Value.Kind == 0)
+                if (m.Value.Kind == ComData.KIND_CTRL)
                 {
-                    (mDevices[m.Key] as Zs).CloseAllNum();
+                    (mDevices[m.Key] as RelayBoard).CloseAllNum();
                 }
-                else if (m.Value.Kind == 2 && m.Value.Id == mInverterId)
+                else if (m.Value.Kind == ComData.KIND_INVERTER && m.Value.Id == mInverterId)
                 {
                     (mDevices[m.Key] as Inverter).InertiaBrake();
                 }

@@ -50,7 +50,7 @@ namespace LiquidCore
                         //制作液态料
                         if (Kind == AutoKind.MakeFeed)
                         {
-                            if (mMode == 1)
+                            if (mMode == ConfigData.AUTO_MODE_TWO)
                             {
                                 Auto = new MakeFeedAuto()
                                 {

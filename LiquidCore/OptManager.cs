@@ -45,7 +45,7 @@ namespace LiquidCore
                         //更新操作数据
                         if (mUpdateOpt)
                         {
-                            mOpt = OptData.GetList(Group, IsWork ? 0 : 1);
+                            mOpt = OptData.GetList(Group, IsWork ? OptData.TYPE_START : OptData.TYPE_STOP);
                             mOptIndex = 0;
                             mUpdateOpt = false;
                             mValves = ValveData.GetValves();

@@ -64,9 +64,9 @@ namespace LiquidCore
                         {
                             try
                             {
-                                if (NetManager.IsKey && !IsSuspend && !AutoManager.IsRunning && !ManualManager.IsRunning && mList[0].AutoType == 0)
+                                if (NetManager.IsKey && !IsSuspend && !AutoManager.IsRunning && !ManualManager.IsRunning && mList[0].AutoType == TimingData.TYPE_MAKEFEED)
                                 {
-                                    if (mList[0].AutoMode == 1)
+                                    if (mList[0].AutoMode == ConfigData.AUTO_MODE_TWO)
                                     {
                                         MakeFeedAuto2Data data = MakeFeedAuto2Data.GetObject(mList[0].Auto);
                                         AutoManager.StartAuto(AutoKind.MakeFeed, data, mList[0].AutoMode);

@@ -17,19 +17,19 @@ namespace LiquidData
                 new ComModel()
                 {
                     No = 1,
-                    Kind = 0,
+                    Kind = KIND_CTRL,
                     Com = "COM1"
                 },
                 new ComModel()
                 {
                     No = 2,
-                    Kind = 1,
+                    Kind = KIND_WEIGHT,
                     Com = "COM2"
                 },
                 new ComModel()
                 {
                     No = 3,
-                    Kind = 2,
+                    Kind = KIND_INVERTER,
                     Com = "COM3"
                 }
             }).ExecuteCommand();

@@ -190,7 +190,7 @@ namespace LiquidData
                 db.Insertable(new ComModel()
                 {
                     No = 3,
-                    Kind = LiquidData.ComData.KIND_INVERTER,
+                    Kind = ComData.KIND_INVERTER,
                     Com = "COM3"
                 }).ExecuteCommand();
                 ConfigData.AddOne(ConfigData.INVERTER_ID, 0.ToString());

@@ -688,7 +688,7 @@ namespace Liquid.Pages
         {
             try
             {
-                if (mMode == 1)
+                if (mMode == ConfigData.AUTO_MODE_TWO)
                 {
                     Widget.MakeFeed2 win = new Widget.MakeFeed2();
                     win.ShowDialog();

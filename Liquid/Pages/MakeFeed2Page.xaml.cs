@@ -74,7 +74,7 @@ namespace Liquid.Pages
             var auto = new MakeFeedAuto
             {
                 Data2 = GetData(),
-                Mode = 1
+                Mode = ConfigData.AUTO_MODE_TWO
             };
             auto.Calc();
             mScale = auto.Data.Scale;

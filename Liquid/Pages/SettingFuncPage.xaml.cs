@@ -167,21 +167,21 @@ namespace Liquid.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            mCtrls = ComData.GetList(0);
+            mCtrls = ComData.GetList(ComData.KIND_CTRL);
             vCtrlCom.Items.Add("");
             foreach (var it in mCtrls)
                 vCtrlCom.Items.Add($"{it.No}号");
             mChangeCtrl = false;
             vCtrlCom.SelectedIndex = 0;
 
-            mScales = ComData.GetList(1);
+            mScales = ComData.GetList(ComData.KIND_WEIGHT);
             vScaleCom.Items.Add("");
             foreach (var it in mScales)
                 vScaleCom.Items.Add($"{it.No}号");
             mChangeScale = false;
             vScaleCom.SelectedIndex = 0;
 
-            mInverter = ComData.GetList(2);
+            mInverter = ComData.GetList(ComData.KIND_INVERTER);
             vInverterCom.Items.Add("");
             foreach (var it in mInverter)
                 vInverterCom.Items.Add($"{it.No}号");

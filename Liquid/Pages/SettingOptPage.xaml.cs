@@ -45,7 +45,7 @@ namespace Liquid.Pages
             var dicGroup = ViewHelper.GetOptGroup();
             var sec = dicGroup[vList.SelectedValue.ToString()];
 
-            mStart = OptData.GetList(sec, 0);
+            mStart = OptData.GetList(sec, OptData.TYPE_START);
 
             vStart.Children.Clear();
 
@@ -71,7 +71,7 @@ namespace Liquid.Pages
             var dicGroup = ViewHelper.GetOptGroup();
             var sec = dicGroup[vList.SelectedValue.ToString()];
 
-            mStop = OptData.GetList(sec, 1);
+            mStop = OptData.GetList(sec, OptData.TYPE_STOP);
 
             vStop.Children.Clear();
             for (int i = 0; i < mStop.Count; i++)

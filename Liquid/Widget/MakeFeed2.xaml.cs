@@ -43,7 +43,7 @@ namespace Liquid.Widget
 
 				this.vAutoFeed.SaveHistory();
 
-				String s = LiquidCore.AutoManager.StartAuto(LiquidCore.Auto.AutoKind.MakeFeed, data, 1);
+				String s = LiquidCore.AutoManager.StartAuto(LiquidCore.Auto.AutoKind.MakeFeed, data, ConfigData.AUTO_MODE_TWO);
 
 				LogData.Add("开始制作液态料", Newtonsoft.Json.JsonConvert.SerializeObject(data));
 

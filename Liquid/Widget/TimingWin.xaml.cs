@@ -52,7 +52,7 @@ namespace Liquid.Widget
 		{
 			InitializeComponent();
 
-			vAutoType.Items.Add(ViewHelper.GetTimingAuto(0));
+			vAutoType.Items.Add(ViewHelper.GetTimingAuto(TimingData.TYPE_MAKEFEED));
 
 			Ll = new ObservableCollection<ShowItem>();
 			vList.ItemsSource = Ll;
@@ -62,7 +62,7 @@ namespace Liquid.Widget
 		private void add()
 		{
 			mData = new TimingModel();
-			mData.AutoType = 0;
+			mData.AutoType = TimingData.TYPE_MAKEFEED;
 			mData.StartTime = 6 * 60;
 			mData.AutoMode = int.Parse(ConfigData.GetOne("AUTO_MODE"));
 
@@ -71,7 +71,7 @@ namespace Liquid.Widget
 
 		private void dataToView()
 		{
-			if (mData.AutoMode == 1)//新模式
+			if (mData.AutoMode == ConfigData.AUTO_MODE_TWO)//新模式
 			{
 				vMakeFeed = new MakeFeed2Page();
 			}
@@ -90,7 +90,7 @@ namespace Liquid.Widget
 				vHead.Background = System.Windows.Media.Brushes.Green;
 				vHeadName.Text = "增加定时";
 
-				if (mData.AutoMode == 1)//新模式
+				if (mData.AutoMode == ConfigData.AUTO_MODE_TWO)//新模式
 				{
 					(vMakeFeed as MakeFeed2Page).SetDataDefault();
 				}
@@ -105,7 +105,7 @@ namespace Liquid.Widget
 				vHeadName.Text = "编辑定时";
 				vDelete.Visibility = Visibility.Visible;
 
-				if (mData.AutoMode == 1)//新模式
+				if (mData.AutoMode == ConfigData.AUTO_MODE_TWO)//新模式
 				{
 					MakeFeedAuto2Data d = MakeFeedAuto2Data.GetObject(mData.Auto);
 					(vMakeFeed as MakeFeed2Page).SetData(d);
@@ -190,7 +190,7 @@ namespace Liquid.Widget
 		{
 			try
 			{
-				if (mData.AutoMode == 1)//新模式
+				if (mData.AutoMode == ConfigData.AUTO_MODE_TWO)//新模式
 				{
 					var d = (vMakeFeed as MakeFeed2Page).GetData();
 
@@ -229,7 +229,7 @@ namespace Liquid.Widget
 
 				Toast.Show("保存成功");
 
-				if (mData.AutoMode == 1)//新模式
+				if (mData.AutoMode == ConfigData.AUTO_MODE_TWO)//新模式
 				{
 					(vMakeFeed as MakeFeed2Page).SaveHistory();
 				}

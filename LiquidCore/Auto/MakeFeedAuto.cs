@@ -47,7 +47,7 @@ namespace LiquidCore.Auto
 
         public override void Calc()
         {
-            if (Mode == 1)
+            if (Mode == ConfigData.AUTO_MODE_TWO)
             {
                 Data = new MakeFeedAutoData
                 {

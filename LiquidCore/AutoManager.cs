@@ -125,11 +125,11 @@ namespace LiquidCore
                     //工作
                     if (IsRunning && Auto != null)
                     {
-                        if (Auto.ToSupsend)
+                        if (Auto.ToSuspend)
                         {
                             Auto.Stop();
                             IsSuspend = true;
-                            Auto.ToSupsend = false;
+                            Auto.ToSuspend = false;
                         }
                         else if (Auto.IsEnd)
                         {

@@ -65,7 +65,7 @@ namespace LiquidData
             configList.Add(new ConfigModel()
             {
                 Key = DB_VERSION,
-                Value = DataManager.VERSON_NO.ToString()
+                Value = DataManager.VERSION_NO.ToString()
             });
 
             configList.Add(new ConfigModel()

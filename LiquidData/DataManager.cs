@@ -11,7 +11,7 @@ namespace LiquidData
 
         public static string ConnectString = "Data Source = " + Filename + "; Version=3;";
 
-        public const int VERSON_NO = 12;
+        public const int VERSION_NO = 12;
 
         public static void InitDatabase()
         {
@@ -202,15 +202,15 @@ namespace LiquidData
                 ConfigData.AddOne(ConfigData.FERMENT_TANK_STIR, false.ToString());
             }
 
-            if (verVal < VERSON_NO)
+            if (verVal < VERSION_NO)
             {
                 ConfigData.AddOne(ConfigData.WATER_REFLUX, 0.ToString());
                 ConfigData.AddOne(ConfigData.FERMENT_STIR_STOP, 0.ToString());
             }
 
-            if (verVal != VERSON_NO)
+            if (verVal != VERSION_NO)
             {
-                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSON_NO.ToString());
+                ConfigData.UpdateValue(ConfigData.DB_VERSION, VERSION_NO.ToString());
             }
         }
 

@@ -11,12 +11,12 @@ namespace LiquidDevice
     public class PollingScale: WeightScale
     {
         private const byte ADDR = 1;
-        private const ushort RATE_START = 2;
+        private const ushort DATA_START = 2;
 
         private const int TIME_OUT = 500;
 
         //字节长度
-        private const ushort RATE_LEN = 6;
+        private const ushort DATA_LEN = 6;
 
         /// <summary>
         /// 默认波特率
@@ -45,7 +45,7 @@ namespace LiquidDevice
         {
             if (mThread != null)
             {
-                isAbort = true;
+                mIsAbort = true;
 
                 mThread.Join();
             }
@@ -56,14 +56,14 @@ namespace LiquidDevice
         /// </summary>
         private void task()
         {
-            while (isAbort == false)
+            while (mIsAbort == false)
             {
                 try
                 {
                     var master = ModbusSerialMaster.CreateRtu(Port);
                     //读取超时时间500毫秒
                     master.Transport.ReadTimeout = TIME_OUT;
-                    var data = master.ReadHoldingRegisters(ADDR, RATE_START, RATE_LEN);
+                    var data = master.ReadHoldingRegisters(ADDR, DATA_START, DATA_LEN);
                     var weight = Weight;
 
                     this.Weight = (int)ModbusUtility.GetUInt32(data[0], data[1]) * Math.Pow(10, -data[5]);
@@ -101,7 +101,7 @@ namespace LiquidDevice
 
         private const int SLEEP_TIME = 50;
 
-        private bool isAbort;
+        private bool mIsAbort;
 
         private bool mIsInit;
     }

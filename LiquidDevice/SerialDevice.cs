@@ -147,7 +147,7 @@ namespace LiquidDevice
         /// <summary>
         /// 变频器频率
         /// </summary>
-        protected int ISpeed;
+        protected int mSpeed;
 
         /// <summary>
         /// 按频率运行
@@ -167,7 +167,7 @@ namespace LiquidDevice
         /// </summary>
         public int Speed
         {
-            get { return ISpeed; }
+            get { return mSpeed; }
         }
 
 

@@ -73,12 +73,12 @@ namespace LiquidDevice
                         if (IsDebug == true)
                             SendLog("运行成功");
 
-                        ISpeed = speed;
+                        mSpeed = speed;
                     }
                 }
                 else if (ImitateMode)
                 {
-                    ISpeed = speed;
+                    mSpeed = speed;
                     isResult = true;
                 }
 
@@ -125,12 +125,12 @@ namespace LiquidDevice
                         if (IsDebug == true)
                             SendLog("停止成功");
 
-                        ISpeed = 0;
+                        mSpeed = 0;
                     }
                 }
                 else if (ImitateMode == true)
                 {
-                    ISpeed = 0;
+                    mSpeed = 0;
                     isResult = true;
                 }
 

@@ -39,20 +39,20 @@ namespace Liquid.Pages
             Dictionary<string, object> configData = ConfigData.GetByKeys(new List<string>() { "CTRL_ID", "SCALE_ID", "FERMENT_COUNT", "AUTO_MODE" });
 
             // 发酵罐
-            var vFermentTankCount = int.Parse(configData["FERMENT_COUNT"].ToString());
-            if (vFermentTankCount == 0)
+            var fermentTankCount = int.Parse(configData["FERMENT_COUNT"].ToString());
+            if (fermentTankCount == 0)
             {
                 vTankBox.Width = 724;
                 vFermentBox.Width = 0;
             }
-            else if (vFermentTankCount == 1)
+            else if (fermentTankCount == 1)
             {
                 vTankBox.Width = 380;
                 vFermentBox.Width = 330;
                 vFermentCount.Rows = 1;
                 vFermentCount.Columns = 1;
             }
-            else if (vFermentTankCount == 2)
+            else if (fermentTankCount == 2)
             {
                 vTankBox.Width = 380;
                 vFermentBox.Width = 330;
@@ -66,11 +66,11 @@ namespace Liquid.Pages
                 vFermentCount.Rows = 2;
                 vFermentCount.Columns = 2;
             }
-            if (vFermentTankCount > 0)
+            if (fermentTankCount > 0)
             {
                 for (int i = 0; i < vFermentCount.Children.Count; i++)
                 {
-                    if (i < vFermentTankCount)
+                    if (i < fermentTankCount)
                     {
                         vFermentCount.Children[i].Visibility = Visibility.Visible;
                     }
@@ -147,19 +147,19 @@ namespace Liquid.Pages
                         LiquidCore.Auto.MakeFeedAuto makeFeed = AutoManager.Auto as LiquidCore.Auto.MakeFeedAuto;
                         if (makeFeed != null)
                         {
-                            string extral = string.Empty;
+                            string extra = string.Empty;
                             if (makeFeed.Step == LiquidCore.Auto.MakeFeedAutoStep.安全检查 && makeFeed.NextTime != DateTime.MinValue)
                             {
-                                extral = "[" + makeFeed.NextTime.ToString("HH:mm:ss") + "]";
+                                extra = "[" + makeFeed.NextTime.ToString("HH:mm:ss") + "]";
                             }
                             else if (makeFeed.Step == LiquidCore.Auto.MakeFeedAutoStep.从深水取部分去发酵 || makeFeed.Step == LiquidCore.Auto.MakeFeedAutoStep.从深水取部分去烫煮)
                             {
                                 if (makeFeed.IsStart)
                                 {
-                                    extral = "[" + ((int)(makeFeed.NextTime - DateTime.Now).TotalSeconds).ToString() + "秒]";
+                                    extra = "[" + ((int)(makeFeed.NextTime - DateTime.Now).TotalSeconds).ToString() + "秒]";
                                 }
                             }
-                            vAutoStep.Text = string.Format("步骤：{0}{1}", ViewHelper.GetMakeFeedStep(makeFeed.Step), extral);
+                            vAutoStep.Text = string.Format("步骤：{0}{1}", ViewHelper.GetMakeFeedStep(makeFeed.Step), extra);
                         }
                         else
                         {
@@ -175,12 +175,12 @@ namespace Liquid.Pages
                         LiquidCore.Auto.MakeFermentAuto makeFerment = AutoManager.Auto as LiquidCore.Auto.MakeFermentAuto;
                         if (makeFerment != null)
                         {
-                            string extral = string.Empty;
+                            string extra = string.Empty;
                             if (makeFerment.Step == LiquidCore.Auto.MakeFermentAutoStep.开始加发酵水 && makeFerment.NextTime != DateTime.MinValue)
                             {
-                                extral = "[" + makeFerment.NextTime.ToString("HH:mm:ss") + "]";
+                                extra = "[" + makeFerment.NextTime.ToString("HH:mm:ss") + "]";
                             }
-                            vAutoStep.Text = string.Format("步骤：{0}{1}", ViewHelper.GetMakeFermentStep(makeFerment.Step), extral);
+                            vAutoStep.Text = string.Format("步骤：{0}{1}", ViewHelper.GetMakeFermentStep(makeFerment.Step), extra);
                         }
                         else
                         {
@@ -231,7 +231,7 @@ namespace Liquid.Pages
                         vAutoError.Visibility = Visibility.Collapsed;
                     }
 
-                    vAutoAciton.Visibility = Visibility.Visible;
+                    vAutoAction.Visibility = Visibility.Visible;
                     vAuto.Visibility = Visibility.Collapsed;
                 }
                 else
@@ -239,7 +239,7 @@ namespace Liquid.Pages
                     vAutoName.Text = "功能：无";
                     vAutoStep.Text = "步骤：无";
                     vAutoStatus.Text = "状态：停止";
-                    vAutoAciton.Visibility = Visibility.Collapsed;
+                    vAutoAction.Visibility = Visibility.Collapsed;
                     vAuto.Visibility = Visibility.Visible;
                     vAutoSkip.Visibility = Visibility.Collapsed;
                     vAutoError.Visibility = Visibility.Collapsed;
@@ -661,7 +661,7 @@ namespace Liquid.Pages
         /// <summary>
         /// 发酵搅拌
         /// </summary>
-        private void FermentStir3_Click(object sender, RoutedEventArgs e)
+        private void vFermentStir3_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -43,9 +43,9 @@ namespace Liquid.Pages
         private void loadStart()
         {
             var dicGroup = ViewHelper.GetOptGroup();
-            var sec = dicGroup[vList.SelectedValue.ToString()];
+            var group = dicGroup[vList.SelectedValue.ToString()];
 
-            mStart = OptData.GetList(sec, OptData.TYPE_START);
+            mStart = OptData.GetList(group, OptData.TYPE_START);
 
             vStart.Children.Clear();
 
@@ -69,9 +69,9 @@ namespace Liquid.Pages
         private void loadStop()
         {
             var dicGroup = ViewHelper.GetOptGroup();
-            var sec = dicGroup[vList.SelectedValue.ToString()];
+            var group = dicGroup[vList.SelectedValue.ToString()];
 
-            mStop = OptData.GetList(sec, OptData.TYPE_STOP);
+            mStop = OptData.GetList(group, OptData.TYPE_STOP);
 
             vStop.Children.Clear();
             for (int i = 0; i < mStop.Count; i++)

@@ -23,8 +23,8 @@ namespace Liquid.Widget
 	{
 		public class ShowItem
 		{
-			public string Tm { get; set; }
-			public string Nm { get; set; }
+			public string Time { get; set; }
+			public string Name { get; set; }
 		}
 
 		private TimingModel mData;
@@ -46,7 +46,7 @@ namespace Liquid.Widget
 			win.ShowDialog();
 		}
 
-		public ObservableCollection<ShowItem> Ll { get; set; }
+		public ObservableCollection<ShowItem> ShowList { get; set; }
 
 		public TimingWin()
 		{
@@ -54,9 +54,9 @@ namespace Liquid.Widget
 
 			vAutoType.Items.Add(ViewHelper.GetTimingAuto(TimingData.TYPE_MAKEFEED));
 
-			Ll = new ObservableCollection<ShowItem>();
-			vList.ItemsSource = Ll;
-			Ll.Add(new ShowItem() { Nm = "制作液态料", Tm = "08:00" });
+			ShowList = new ObservableCollection<ShowItem>();
+			vList.ItemsSource = ShowList;
+			ShowList.Add(new ShowItem() { Name = "制作液态料", Time = "08:00" });
 		}
 
 		private void add()
@@ -122,7 +122,7 @@ namespace Liquid.Widget
 		{
 			mList = TimingData.GetList();
 
-			Ll.Clear();
+			ShowList.Clear();
 
 			if (mList.Count == 0)
 			{
@@ -139,10 +139,10 @@ namespace Liquid.Widget
 						index = i;
 					}
 
-					Ll.Add(new ShowItem()
+					ShowList.Add(new ShowItem()
 					{
-						Nm = ViewHelper.GetTimingAuto(mList[i].AutoType),
-						Tm = string.Format("{0:D2}:{1:D2}", (mList[i].StartTime / 60), (mList[i].StartTime % 60)),
+						Name = ViewHelper.GetTimingAuto(mList[i].AutoType),
+						Time = string.Format("{0:D2}:{1:D2}", (mList[i].StartTime / 60), (mList[i].StartTime % 60)),
 					});
 				}
 

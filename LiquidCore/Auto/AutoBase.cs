@@ -30,7 +30,7 @@ namespace LiquidCore.Auto
         public bool IsEnd { get; private set; }
         public bool IsStart { get; private set; }
         public bool IsAlarmError { get; set; }
-        public bool ToSupsend { get; set; }
+        public bool ToSuspend { get; set; }
         public DateTime StartTime { get; private set; }
         public DateTime NextTime { get; protected set; }
 
@@ -195,7 +195,7 @@ namespace LiquidCore.Auto
             else if (DateTime.Now > NextTime && !IsAlarmError)
             {
                 IsAlarmError = true;
-                ToSupsend = true;
+                ToSuspend = true;
                 LogData.Add(string.Format("自动{0}：{1}报警，{2}秒内重量未增加{3}KG", Name, step, mAlarmSecond, mAlarmRise));
             }
             return false;

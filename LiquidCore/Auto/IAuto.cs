@@ -35,6 +35,6 @@ namespace LiquidCore.Auto
         /// </summary>
         bool IsStart { get; }
         bool IsAlarmError { get; set; }
-        bool ToSupsend { get; set; }
+        bool ToSuspend { get; set; }
     }
 }

@@ -73,7 +73,6 @@ namespace LiquidData
 
         public static bool CanDel(int id)
         {
-            var db = GetDb();
             return true;
         }
     }

@@ -62,7 +62,7 @@ namespace LiquidData
             }
             else
             {
-                verVal = int.Parse(version.Value.ToString());
+                verVal = int.Parse(version.Value);
             }
 
             if (verVal < 2)

@@ -87,7 +87,7 @@ namespace LiquidDevice
                         //读取超时时间1000毫秒
                         master.Transport.ReadTimeout = TIMEOUT;
 
-                        master.WriteSingleRegister(ADDR, (ushort)(num - 1), (ushort)1);
+                        master.WriteSingleRegister(ADDR, (ushort)(num - 1), 1);
 
                         mNumStatus[num] = true;
 
@@ -126,7 +126,7 @@ namespace LiquidDevice
                         var master = ModbusSerialMaster.CreateRtu(Port);
                         //读取超时时间1000毫秒
                         master.Transport.ReadTimeout = TIMEOUT;
-                        master.WriteSingleRegister(ADDR, (ushort)(num - 1), (ushort)(0));
+                        master.WriteSingleRegister(ADDR, (ushort)(num - 1), 0);
                         mNumStatus[num] = false;
 
                         isResult = true;
@@ -165,7 +165,7 @@ namespace LiquidDevice
                         var master = ModbusSerialMaster.CreateRtu(Port);
                         //读取超时时间1000毫秒
                         master.Transport.ReadTimeout = TIMEOUT;
-                        master.WriteSingleRegister(ADDR, 52, (ushort)0);
+                        master.WriteSingleRegister(ADDR, 52, 0);
 
                         mNumStatus.Clear();
 
@@ -204,7 +204,7 @@ namespace LiquidDevice
                         var master = ModbusSerialMaster.CreateRtu(Port);
                         //读取超时时间1000毫秒
                         master.Transport.ReadTimeout = TIMEOUT;
-                        master.WriteSingleRegister(ADDR, 52, (ushort)1);
+                        master.WriteSingleRegister(ADDR, 52, 1);
 
                         for (int i = 0; i < NUM; i++)
                         {

@@ -36,7 +36,7 @@ namespace Liquid.Pages
             key.SetMax(max);
             key.Ok += (Control s, double w) =>
             {
-                ((control as TextBlock)).Text = w.ToString();
+                (control as TextBlock).Text = w.ToString();
                 if (control == vTankLow)
                 {
                     ConfigData.UpdateValue("TANK_LOW", w);

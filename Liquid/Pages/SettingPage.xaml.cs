@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using LiquidCore;
 
 namespace Liquid.Pages
 {
@@ -49,7 +50,7 @@ namespace Liquid.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            vVersion.Text = "V1.17";
+            vVersion.Text = CoreManager.VERSION;
         }
 
         private void vLog_Click(object sender, RoutedEventArgs e)

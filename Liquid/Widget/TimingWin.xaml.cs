@@ -217,13 +217,13 @@ namespace Liquid.Widget
 				{
 					mData.Id = TimingData.ToAdd(mData);
 
-					LogData.Add("增加定时", JsonConvert.SerializeObject((mData)));
+					LogData.Add("增加定时", JsonConvert.SerializeObject(mData));
 				}
 				else
 				{
 					TimingData.ToEdit(mData);
 
-					LogData.Add("修改定时", JsonConvert.SerializeObject((mData)));
+					LogData.Add("修改定时", JsonConvert.SerializeObject(mData));
 				}
 				TimingManager.Update();
 
@@ -276,7 +276,7 @@ namespace Liquid.Widget
 				{
 					TimingData.ToDelete(mData.Id);
 
-					LogData.Add("删除定时", JsonConvert.SerializeObject((mData)));
+					LogData.Add("删除定时", JsonConvert.SerializeObject(mData));
 
 					TimingManager.Update();
 
